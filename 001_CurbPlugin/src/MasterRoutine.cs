@@ -71,7 +71,7 @@ namespace CurbPlugin
         {
             get
             {
-                return PluginType.Routine;
+                return PluginType.Calculation;
             }
         }
 
