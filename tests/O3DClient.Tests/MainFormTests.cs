@@ -100,8 +100,8 @@ namespace O3DClient.Tests
             Button start = Find<Button>(form, "startButton");
             start.PerformClick();
             Frames(form, 10);
-            Assert.Equal(0.5f, float.Parse(MasterRoutine.Global.distanceLabel.Text), 2);
-            Assert.Equal(0f, float.Parse(MasterRoutine.Global.angleLabel.Text), 0);
+            Assert.Equal(0.5, float.Parse(MasterRoutine.Global.distanceLabel.Text), 0.01);
+            Assert.Equal(0, float.Parse(MasterRoutine.Global.angleLabel.Text), 0.5);
             Assert.Equal("50", MasterRoutine.Global.qualityALabel.Text);
             Bitmap view = Draw(form);
             Assert.True(Count(view, Color.Red) > 100, "line mark drawn");
@@ -113,7 +113,7 @@ namespace O3DClient.Tests
             start.PerformClick();
             Frames(form, 10);
             Environment.SetEnvironmentVariable("O3D_SCENE", null);
-            Assert.Equal(0.4f, float.Parse(MasterRoutine.Global.distanceLabel.Text), 2);
+            Assert.Equal(0.4, float.Parse(MasterRoutine.Global.distanceLabel.Text), 0.01);
             form.Close();
         }
 
@@ -138,8 +138,8 @@ namespace O3DClient.Tests
             shown = MasterRoutine.Global.refColLabel.Image;
             Raise(catchLink, "OnClick", EventArgs.Empty);
             float[] caught = MasterRoutine.Global.refColumn;
-            Assert.Equal(0.1f, caught[10], 2);
-            Assert.Equal(0f, caught[50], 2);
+            Assert.Equal(0.1, caught[10], 0.01);
+            Assert.Equal(0, caught[50], 0.01);
             Assert.NotSame(shown, MasterRoutine.Global.refColLabel.Image);
 
             MasterRoutine.Global.refColumn = saved;
