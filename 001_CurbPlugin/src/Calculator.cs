@@ -278,7 +278,7 @@ namespace CurbPlugin
 
             for (int i = 0; i < spalten_zaehler; i++)
             {
-                spalten_fehler_i = gerade_a + gerade_b * i - spalte_gefunden[i];
+                spalten_fehler_i = gerade_a + gerade_b * zeile_gefunden[i] - spalte_gefunden[i];
 
                 // Keeps matches that lie within 2 columns of the first line (squared deviation <
                 // 4), then refits using only those.
@@ -348,7 +348,7 @@ namespace CurbPlugin
 
             for (int i = 0; i < bereinigt_zaehler; i++)
             {
-                mendwert += (gerade_a + gerade_b * i - spalte_bereinigt[i]) * (gerade_a + gerade_b * i - spalte_bereinigt[i]);
+                mendwert += (gerade_a + gerade_b * zeile_bereinigt[i] - spalte_bereinigt[i]) * (gerade_a + gerade_b * zeile_bereinigt[i] - spalte_bereinigt[i]);
             }
 
             kurven_hoehe = (startpunkt.Y + endpunkt.Y) / 2;

@@ -24,8 +24,31 @@ namespace O3DClient.Tests
             {
                 calc.CalculateStuff(camera.GetFrame(), 0.7f, 12f, refColumn);
             }
-            Assert.Equal(15f, Calculator.Global.soll_verdrehung, 0);
-            Assert.Equal(0.8f, Calculator.Global.soll_verschiebung, 2);
+            Assert.Equal(15, Calculator.Global.soll_verdrehung, 0.5);
+            Assert.Equal(0.8, Calculator.Global.soll_verschiebung, 0.01);
+        }
+
+        [Fact]
+        public void DiagonalCurbWhoseFirstRowsShowOnlyRoadIsFound()
+        {
+            // World coordinates; the curb edge runs at Y = -0.5 + 0.5 * X (26.6°) from row 5 on
+            PointO3D[] frame = new PointO3D[3200];
+            for (int row = 0; row < 50; ++row)
+            {
+                for (int column = 0; column < 64; ++column)
+                {
+                    PointO3D p = new PointO3D();
+                    p.X = 0.02f * (row - 24.5f);
+                    p.Y = -1.2f + 0.02f * column;
+                    p.Z = row >= 5 && p.Y < -0.5f + 0.5f * p.X ? 0.1f : 0f;
+                    frame[row * 64 + column] = p;
+                }
+            }
+            Calculator.Global.firstRun = true;
+            object[] data = new Calculator().CalculateStuff(frame, 0f, 0f, refColumn);
+            Assert.Equal(0.49, (float)data[1], 0.01);
+            Assert.Equal(26.5, (float)data[4], 0.5);
+            Assert.InRange((int)data[3], 0, 3);
         }
     }
 }
