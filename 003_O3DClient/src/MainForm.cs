@@ -193,8 +193,10 @@ namespace O3DClient
 
             if (lineMark != null)
             {
-                Pen pen = new Pen(lineMark.color, 3f);
-                e.Graphics.DrawLine(pen, Project(lineMark.point1, centre, m), Project(lineMark.point2, centre, m));
+                using (Pen pen = new Pen(lineMark.color, 3f))
+                {
+                    e.Graphics.DrawLine(pen, Project(lineMark.point1, centre, m), Project(lineMark.point2, centre, m));
+                }
             }
         }
 
