@@ -186,11 +186,15 @@ namespace CurbPlugin
                             * (refColumn[n + quer_durchlauf] * Global.skalierung_suchmuster - sourceData2[s * 64 + i + n].Z + lower_z);
                     }
 
-                    // The first window position seeds the minimum. Later positions replace it only
-                    // when strictly smaller, so on ties the earlier column wins.
+                    // The first window position seeds the minimum, its position and heights. Later
+                    // positions replace them only when strictly smaller, so on ties the earlier
+                    // column wins.
                     if (i == 0) // Summe initialisieren
                     {
                         fit_fehler = spalten_summe[s];
+                        fit_position = i;
+                        zeilen_hoehe = upper_z;
+                        zeilen_neigung = lower_z;
                     }
 
                     if (fit_fehler > spalten_summe[s]) // Neue Min-Summe gefunden
@@ -245,6 +249,9 @@ namespace CurbPlugin
 
             // Summationsformeln der Anzahl der Datensatzpaare
             ax = spalten_zaehler * spalten_summe_x2 - spalten_summe_x * spalten_summe_x;
+            // With fewer than two rows ax is 0, and so is every weight below; ax = 1 keeps them 0
+            // instead of NaN, so one row gives no line, as none does.
+            if (ax == 0) ax = 1;
 
             ausgleichskoeff[0, 0] = spalten_summe_x2 / ax;
             ausgleichskoeff[0, 1] = -spalten_summe_x / ax;
@@ -296,6 +303,7 @@ namespace CurbPlugin
             }
 
             ax = bereinigt_zaehler * bereinigt_summe_x2 - bereinigt_summe_x * bereinigt_summe_x;
+            if (ax == 0) ax = 1;
 
             // Berechnung auf Basis der Ausgleichsgeraden y = a + bx
             ausgleichskoeff[0, 0] = bereinigt_summe_x2 / ax;
@@ -536,7 +544,7 @@ namespace CurbPlugin
                 c1 = norm(c1);
 
                 // Suche in einem Handlungskreis des Referenzvektors
-                if ((VectorMulVektor(vektor_mitte_richtung, c1) > 0.95f) && Math.Abs(VectorMulVektor(Matrixpunkte[end_muster, soll_muster], vektor_mitte_richtung) * p_mitte) < 8)
+                if ((VectorMulVektor(vektor_mitte_richtung, c1) > 0.95f) && Math.Abs(VectorMulVektor(Matrixpunkte[end_muster, soll_muster], vektor_mitte_richtung) - p_mitte) < 8)
                 {
                     // Running averages weighted by the number of points already merged, so each
                     // new point adds 1/(positiv+1) to the position.

@@ -145,9 +145,8 @@ namespace CurbPlugin
             portNameComboBox.Items.Add("None");
             portNameComboBox.Items.AddRange(SerialPort.GetPortNames());
             // The saved index refers to this list order, with "None" at 0 followed by the ports
-            // found now; if fewer ports exist than when it was saved, the index may fall out of
-            // range.
-            portNameComboBox.SelectedIndex = Global.settings.ComPortIndex;
+            // found now; if fewer ports exist than when it was saved, "None" is selected.
+            portNameComboBox.SelectedIndex = Global.settings.ComPortIndex < portNameComboBox.Items.Count ? Global.settings.ComPortIndex : 0;
             Global.host.AddPluginControl(portNameComboBox);
             Global.portNameComboBox = portNameComboBox;
             
@@ -269,6 +268,9 @@ namespace CurbPlugin
         {
             // Open COM Port
             string portName = Global.portNameComboBox.Text;
+            // A port whose Open failed at an earlier Start is dropped, so only a port opened now
+            // gets the results.
+            Global.port = null;
             // "None" is the first list entry and means no serial output, so Global.port stays null
             // and PerformAction skips sending.
             if (portName != "None") 
@@ -395,6 +397,7 @@ namespace CurbPlugin
             Bitmap bmp = new Bitmap(width, height);
             Graphics g = Graphics.FromImage(bmp);
             g.DrawLine(Pens.Orange, new Point(0, height / 2), new Point(width, height / 2));
+            g.Dispose();
             return bmp;
         }
 
@@ -417,6 +420,8 @@ namespace CurbPlugin
                 if (data[i] > max) max = data[i];
                 if (data[i] < min) min = data[i];
             }
+            // An all-zero column has no range; it is drawn as a flat line at the bottom.
+            if (max == min) max = min + 1f;
 
             // Data Points
             PointF[] points = new PointF[64];
@@ -425,15 +430,17 @@ namespace CurbPlugin
                 // Spreads the 64 samples over the width with a 3-pixel left margin; with w = 158,
                 // x runs from 3 to about 149.
                 points[i].X = i * (w - 4f) / 64f + 3f;
-                // Maps min to the bottom inset (h - 5) and max to the top inset (5). If max equals
-                // min, both are zero and the division yields NaN.
+                // Maps min to the bottom inset (h - 5) and max to the top inset (5).
                 points[i].Y = h - 5f - (data[i] - min) * (h - 10f) / (max - min);
             }
 
             // Rendering
             g.SmoothingMode = SmoothingMode.HighQuality;
             g.PixelOffsetMode = PixelOffsetMode.HighQuality;
-            g.DrawLines(new Pen(Color.Orange, 2.0f), points);
+            Pen pen = new Pen(Color.Orange, 2.0f);
+            g.DrawLines(pen, points);
+            pen.Dispose();
+            g.Dispose();
             
             return bmp;
         }
@@ -454,6 +461,8 @@ namespace CurbPlugin
                 Font font = new Font("Tahoma", 7f);
                 Brush brush = Brushes.Orange;
                 g.DrawString(message, font, brush, 5f, 5f);
+                font.Dispose();
+                g.Dispose();
                 
                 Global.refColLabel.Image = bmp;
                 return; 

@@ -90,6 +90,15 @@ namespace O3DClient.Tests
             Assert.Contains(MasterRoutine.Global.distanceLabel, page.Controls.Cast<Control>());
             Assert.Contains(MasterRoutine.Global.refColLabel, page.Controls.Cast<Control>());
             Assert.NotNull(MasterRoutine.Global.refColLabel.Image);
+            float[] saved = MasterRoutine.Global.refColumn;
+            form.Close();
+
+            // An all-zero reference column is drawn as a flat line
+            MasterRoutine.Global.settings.RefColumn = string.Join(",", Enumerable.Repeat("0", 64));
+            form = OpenForm();
+            Bitmap image = (Bitmap)MasterRoutine.Global.refColLabel.Image;
+            Assert.Equal(Color.Orange.ToArgb(), image.GetPixel(image.Width / 2, image.Height - 5).ToArgb());
+            MasterRoutine.Global.refColumn = saved;
             form.Close();
         }
 
@@ -154,6 +163,7 @@ namespace O3DClient.Tests
             NumericUpDown rotation = MasterRoutine.Global.rotationNumericUpDown;
             NumericUpDown included = MasterRoutine.Global.includedNumericUpDown;
             decimal[] saved = { translation.Value, rotation.Value, included.Value };
+            int ports = MasterRoutine.Global.portNameComboBox.Items.Count;
             MasterRoutine.Global.showLineCheckBox.Checked = false;
             translation.Value = 1.234m;
             rotation.Value = 20.5m;
@@ -170,6 +180,13 @@ namespace O3DClient.Tests
             MasterRoutine.Global.translationNumericUpDown.Value = saved[0];
             MasterRoutine.Global.rotationNumericUpDown.Value = saved[1];
             MasterRoutine.Global.includedNumericUpDown.Value = saved[2];
+            form.Close();
+
+            // A port saved when one more was listed, as before its adapter was unplugged, comes back as None
+            MasterRoutine.Global.settings.ComPortIndex = ports;
+            form = OpenForm();
+            Assert.Same(form, MasterRoutine.Global.portNameComboBox.FindForm());
+            Assert.Equal("None", MasterRoutine.Global.portNameComboBox.Text);
             form.Close();
         }
 

@@ -44,6 +44,19 @@ namespace O3DClient.Tests
                 Assert.Equal(float.Parse(MasterRoutine.Global.angleLabel.Text) * 100, (short)field(7, 4), 1.0);
                 Assert.Equal(int.Parse(MasterRoutine.Global.qualityALabel.Text), field(12, 2));
                 Assert.Equal(int.Parse(MasterRoutine.Global.qualityBLabel.Text), field(15, 2));
+
+                // A port that is gone by Start fails to open, and a later Start without serial output runs
+                form = MainFormTests.OpenForm();
+                MasterRoutine.Global.portNameComboBox.SelectedItem = port;
+                File.Delete(port);
+                System.Windows.Forms.Button startButton = MainFormTests.Find<System.Windows.Forms.Button>(form, "startButton");
+                Assert.ThrowsAny<IOException>(() => startButton.PerformClick());
+                MasterRoutine.Global.portNameComboBox.SelectedIndex = 0;
+                startButton.PerformClick();
+                MainFormTests.Frames(form, 1);
+                startButton.PerformClick();
+                form.Close();
+                Assert.Equal("50", MasterRoutine.Global.qualityALabel.Text);
             }
             finally
             {
