@@ -134,8 +134,8 @@ namespace CurbPlugin
             if (Global.skalierung_suchmuster == 0) { Global.skalierung_suchmuster = 1; }
 
             // The points are rotated about X by the current tilt and then shifted in Z by the
-            // current offset. Lines 353-356 undo this in reverse order.
-            InitRotationX((double)globale_verdrehung * 3.141592653589793 / 180.0);
+            // current offset. The inverse transform at the end undoes this in reverse order.
+            InitRotationX(globale_verdrehung * Math.PI / 180.0);
 
             // Transformation der Messpunkte über die Initialmatrix der Translation und Rotation
             for (int i = 0; i < 3200; i++)
@@ -361,7 +361,7 @@ namespace CurbPlugin
 
             kurven_hoehe = (startpunkt.Y + endpunkt.Y) / 2;
             // Edge direction in the X/Y plane, converted to degrees.
-            kurven_winkel = (float)Math.Atan2((double)(endpunkt.Y - startpunkt.Y), (double)(endpunkt.X - startpunkt.X)) * 180f / 3.1415927f;
+            kurven_winkel = (float)Math.Atan2(endpunkt.Y - startpunkt.Y, endpunkt.X - startpunkt.X) * 180f / (float)Math.PI;
             anzahl_spalten = spalten_zaehler;
             // The cast applies before the division, so this is integer division of the truncated
             // sum.
@@ -417,7 +417,7 @@ namespace CurbPlugin
 
             // Builds the inverse rotation. TransPoint removes the shift first and then rotates
             // back, reversing the forward transform.
-            InitRotationX(-globale_verdrehung * 3.141592653589793 / 180.0);
+            InitRotationX(-globale_verdrehung * Math.PI / 180.0);
 
             ergebnis[5] = TransPoint(startpunkt, vektor_pm, Global.mdrehung_x);
             ergebnis[6] = TransPoint(endpunkt, vektor_pm, Global.mdrehung_x);
@@ -548,9 +548,9 @@ namespace CurbPlugin
                 {
                     // Running averages weighted by the number of points already merged, so each
                     // new point adds 1/(positiv+1) to the position.
-                    vektor_mitte_richtung = vektor_mitte_richtung * (float)positiv + c1;
+                    vektor_mitte_richtung = vektor_mitte_richtung * positiv + c1;
                     vektor_mitte_richtung = norm(vektor_mitte_richtung);
-                    vektor_mitte_position = ((vektor_mitte_position * (float)positiv) + Matrixpunkte[end_muster, soll_muster]) / (float)(positiv + 1);
+                    vektor_mitte_position = ((vektor_mitte_position * positiv) + Matrixpunkte[end_muster, soll_muster]) / (positiv + 1);
                     p_mitte = VectorMulVektor(c1, vektor_mitte_position);
                     positiv = positiv + 1;
 
@@ -610,7 +610,7 @@ namespace CurbPlugin
 
             // Residual tilt in degrees, taken from the plane normal's Y/Z direction.
             // fehler_verschiebung is the plane's mean height.
-            fehler_verdrehung = -(float)Math.Atan2((double)vektor_mitte_richtung.Y, (double)(-vektor_mitte_richtung.Z)) * 180f / 3.1415927f;
+            fehler_verdrehung = -(float)Math.Atan2(vektor_mitte_richtung.Y, -vektor_mitte_richtung.Z) * 180f / (float)Math.PI;
             fehler_verschiebung = vektor_mitte_position.Z;
             
             // Only a plane with more than 500 points corrects the calibration, and it applies 1/5
@@ -670,8 +670,8 @@ namespace CurbPlugin
         {
             PointO3D p;
             // A zero vector gives a zero length here, so the divisions below produce NaN.
-            float alpha = (float)System.Math.Sqrt((double)(a.X * a.X + a.Y * a.Y));
-            alpha = (float)System.Math.Sqrt((double)(alpha * alpha + a.Z * a.Z));
+            float alpha = (float)System.Math.Sqrt(a.X * a.X + a.Y * a.Y);
+            alpha = (float)System.Math.Sqrt(alpha * alpha + a.Z * a.Z);
             p.X = a.X / alpha;
             p.Y = a.Y / alpha;
             p.Z = a.Z / alpha;
@@ -682,8 +682,8 @@ namespace CurbPlugin
         // vector length
         private float abs(PointO3D a) 
         {
-            float alpha = (float)System.Math.Sqrt((double)(a.X * a.X + a.Y * a.Y));
-            alpha = (float)System.Math.Sqrt((double)(alpha * alpha + a.Z * a.Z));
+            float alpha = (float)System.Math.Sqrt(a.X * a.X + a.Y * a.Y);
+            alpha = (float)System.Math.Sqrt(alpha * alpha + a.Z * a.Z);
             return alpha;
         }
         private PointO3D VectorMulMatrix(PointO3D punkt, float[,] matrix)
