@@ -53,9 +53,7 @@ namespace CurbPlugin
         {
             get 
             {
-                Assembly a = Assembly.GetExecutingAssembly();
-                string v = FileVersionInfo.GetVersionInfo(a.Location).ProductVersion;
-                return v;
+                return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
             }
         }
 
@@ -459,8 +457,7 @@ namespace CurbPlugin
 
                 string message = "No Image Source";
                 Font font = new Font("Tahoma", 7f);
-                Brush brush = Brushes.Orange;
-                g.DrawString(message, font, brush, 5f, 5f);
+                g.DrawString(message, font, Brushes.Orange, 5f, 5f);
                 font.Dispose();
                 g.Dispose();
                 
