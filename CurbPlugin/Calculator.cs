@@ -189,15 +189,7 @@ namespace CurbPlugin
                     // The first window position seeds the minimum, its position and heights. Later
                     // positions replace them only when strictly smaller, so on ties the earlier
                     // column wins.
-                    if (i == 0) // Summe initialisieren
-                    {
-                        fit_fehler = spalten_summe[s];
-                        fit_position = i;
-                        zeilen_hoehe = upper_z;
-                        zeilen_neigung = lower_z;
-                    }
-
-                    if (fit_fehler > spalten_summe[s]) // Neue Min-Summe gefunden
+                    if (i == 0 || fit_fehler > spalten_summe[s]) // Summe initialisieren, neue Min-Summe gefunden
                     {
                         fit_fehler = spalten_summe[s];
                         fit_position = i;
